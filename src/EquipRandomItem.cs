@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// Simple script that randomly picks an item to equip from the database.
+/// </summary>
+
+[AddComponentMenu("NGUI/Examples/Equip Random Item")]
+public class EquipRandomItem : MonoBehaviour
+{
+	public InvEquipment equipment;
+
+	void OnClick ()
+	{
+		if (equipment == null) return;
+
+		// Don't equip items if there is no database
+		var items = InvDatabase.list[0].items;
+		if (items.Count == 0) return;
+		int qmax = 12;
+
+		int index = Random.Range(0, items.Count);
+		InvBaseItem baseItem = items[index];
+		// The game item's ID is the index within that first database.
+		InvGameItem gameItem = new InvGameItem(index, baseItem);
+		gameItem.quality = (InvGameItem.Quality)Random.Range(0, qmax);
+		gameItem.itemLevel = NGUITools.RandomRange(baseItem.minItemLevel, baseItem.maxItemLevel);
+		equipment.Equip(gameItem);
+	}
+}
