@@ -350,6 +350,7 @@ public class AcadeManager : MonoBehaviour {
         nextPanel.SetActive(false);
         showAd = true;
         Singleton<AdMobManager>.Instance.ShowInterstitialAd();
+        nextStage();
     }
     
     // Use this for initialization
@@ -671,27 +672,27 @@ public class AcadeManager : MonoBehaviour {
     /// <summary>
     /// Drops one garbage cell on top of a random column. A placement that would complete a row is
     /// undone and another column is tried. repeatCount gives at most 6 attempts. When the column
-    /// top is at row h-3 or higher, nothing is placed.
+    /// top is at row h-3 or higher, that attempt places nothing.
     /// </summary>
     void makeBlock()
     { 
-        int x = Random.Range(0,11);
-        int y = 0;
-        
-        for(int i = (h-1) ; i > -1 ; i --)
-        {
-            if(grid[i,x] == 1)
-            {
-                y = i + 1;
-                break;
-            }
-        }
-        
         bool b = true;
         int repeatCount = 5;
         
         while(b)
         {
+            int x = Random.Range(0,11);
+            int y = 0;
+            
+            for(int i = (h-1) ; i > -1 ; i --)
+            {
+                if(grid[i,x] == 1)
+                {
+                    y = i + 1;
+                    break;
+                }
+            }
+            
             if(y == 0)
             { 
                 grid[y,x] = 1;
@@ -1928,7 +1929,7 @@ public class AcadeManager : MonoBehaviour {
         SA.Common.Pattern.Singleton<AndroidGoogleAnalytics>.Instance.SendEvent("Continue Game",stageNum.ToString(),"1",1);
 
         continueTime ++;
-        
+        isContinued = false;
         
         moveBlock.transform.localPosition = new Vector3(0,1000,0);
         continuePanel.transform.localPosition = new Vector3(-2500,0,0);
@@ -2038,9 +2039,9 @@ public class AcadeManager : MonoBehaviour {
     void APP_PAUSE()
     { 
         if(!gameEnd && !showAd){
-            showAd = false;
             pauseGame();
         }
+        showAd = false;
     }
     
     

@@ -618,25 +618,24 @@ public class LevelManager : MonoBehaviour {
 	
 	/// <summary>
 	/// Adds one fill block on top of a random column's stack. A placement that would complete a row
-	/// is undone and retried, with at most 6 attempts. Columns whose stack reaches h-3 or higher
-	/// are skipped.
+	/// is undone and retried in another random column, with at most 6 attempts. Columns whose stack
+	/// reaches h-3 or higher are skipped.
 	/// </summary>
 	void makeBlock()
 	{
-		int x = UnityEngine.Random.Range(0, 11);
-		int topY = 0;
-		
-		for(int y=h-1 ;y > -1 ;y--){
-			if(grid[y,x] > 0){
-				topY = y+1;
-				break;
-			}
-		}
-		
 		bool isCheck = true;
 		int c = 5;
 		
 		while(isCheck){
+			int x = UnityEngine.Random.Range(0, 11);
+			int topY = 0;
+			
+			for(int y=h-1 ;y > -1 ;y--){
+				if(grid[y,x] > 0){
+					topY = y+1;
+					break;
+				}
+			}
 			
 			if(topY == 0){
 				grid[topY,x] = 1;
@@ -707,7 +706,7 @@ public class LevelManager : MonoBehaviour {
 					if(moveBlock.blockGrid[i,j] == 1){
 						
 						if(x+i < h){
-							if(grid[x+i,y+j] == 1){
+							if(grid[x+i,y+j] > 0){
 								gameOver();
 								return;	
 							}
@@ -756,7 +755,7 @@ public class LevelManager : MonoBehaviour {
 							return false;
 						}
 						
-						if(grid[x+i,y+j] == 1){
+						if(grid[x+i,y+j] > 0){
 							return false;
 						}
 					}
@@ -1772,7 +1771,7 @@ public class LevelManager : MonoBehaviour {
 	/// </summary>
 	void continueGame(){
 		continueTime ++;
-		
+		isContinued = false;
 		moveBlock.transform.localPosition = new Vector3(0,1000,0);
 		continuePanel.transform.localPosition = new Vector3(-2500,0,0);
 		continueRemoveBlock();

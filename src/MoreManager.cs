@@ -113,9 +113,7 @@ public class MoreManager : MonoBehaviour
 		Debug.Log(aaa);
 		for(int i=0;i<imgs.Length;i++)
 		{
-			// Contains is a substring test, so "com.lormelin.tetris" also matches
-			// "com.lormelin.tetris2".
-			if(aaa.Contains(appname[i]))
+			if((","+aaa+",").Contains(","+appname[i]+","))
 			{
 				imgs[i].GetComponent<UIButtonMessage>().enabled=false;
 				imgs[i].GetComponent<UIButtonScale>().enabled=false;

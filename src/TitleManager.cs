@@ -277,10 +277,12 @@ public class TitleManager : MonoBehaviour {
 
 	void showRankPanel()
 	{
+		GameObject.Find("Panel_Rank").SendMessage("makeList");
 	}
 
 	void showMyRank()
 	{
+		GameObject.Find("Panel_Rank").SendMessage("setMyRank");
 	}
 
 	void selectLeaderBoard()

@@ -7,12 +7,25 @@ using Xunit;
 
 public static class Scene
 {
-    /// <summary>Loads the scene with cleared saved settings and records, then runs its first frame.</summary>
-    public static void Load(string name)
+    static bool booted;
+
+    /// <summary>
+    /// Loads the scene with cleared saved settings and records and a seeded Random, so pieces repeat
+    /// from run to run, then runs its first frame. The first
+    /// load of a run opens the Title first, as the game itself starts there.
+    /// </summary>
+    public static void Load(string name, int seed = 1)
     {
         EngineHost.Quiet = true;
         PlayerPrefs.DeleteAll();
+        if (!booted)
+        {
+            booted = true;
+            Host.Start("Title");
+            Host.Steps(1);
+        }
         EngineHost.Errors.Clear();
+        Random.InitState(seed);
         Host.Start(name);
         Host.Steps(1);
     }
