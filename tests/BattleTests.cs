@@ -197,7 +197,7 @@ public class BattleTests : System.IDisposable
     static long Score()
     {
         GPLeaderBoard board = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetLeaderBoard(Singleton<AdMobManager>.Instance.leaderBoardId);
-        return board.GetScoresList(GPBoardTimeSpan.TODAY, GPCollectionType.GLOBAL).Single(s => s.PlayerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId).LongScore;
+        return board.GetScoresList(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL).Single(s => s.PlayerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId).LongScore;
     }
 
     [Theory]

@@ -17,7 +17,6 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
     readonly Dictionary<string, GPLeaderBoard> leaderBoards = new Dictionary<string, GPLeaderBoard>();
     readonly Dictionary<string, GooglePlayerTemplate> players = new Dictionary<string, GooglePlayerTemplate>();
     readonly List<GP_Snapshot> snapshots = new List<GP_Snapshot>();
-    internal readonly HashSet<string> friends = new HashSet<string>();
     bool savedGamesOpen;
 
     /// <summary>The signed-in player; null until signed in.</summary>
@@ -57,18 +56,15 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
         Submit(leaderboardId, other.playerId, score);
     }
 
-    /// <summary>Host side: a player counts as the signed-in player's friend.</summary>
-    public void AddFriend(string playerId) { friends.Add(playerId); }
-
     void Submit(string leaderboardId, string playerId, long score)
     {
         GPLeaderBoard board;
         if (!leaderBoards.TryGetValue(leaderboardId, out board))
         {
-            board = new GPLeaderBoard(leaderboardId, this);
+            board = new GPLeaderBoard(leaderboardId);
             leaderBoards[leaderboardId] = board;
         }
-        board.Add(playerId, score, DateTime.Now);
+        board.Add(playerId, score);
     }
 
     /// <summary>Ignored when nobody is signed in; an achievement unlocks once.</summary>
@@ -101,7 +97,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
     {
         if (player == null) return;
         snapshots.RemoveAll(s => s.name == name);
-        snapshots.Add(new GP_Snapshot(name, description, (byte[])data.Clone(), DateTime.Now));
+        snapshots.Add(new GP_Snapshot(name, description, (byte[])data.Clone()));
     }
 
     /// <summary>The saved snapshots, oldest first.</summary>
@@ -116,7 +112,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
         GP_Snapshot chosen = snapshots.FirstOrDefault(s => s.name == name);
         if (!savedGamesOpen || chosen == null) return false;
         savedGamesOpen = false;
-        ActionGameSaveLoaded(new GP_Snapshot(chosen.name, chosen.description, (byte[])chosen.bytes.Clone(), chosen.lastModified));
+        ActionGameSaveLoaded(new GP_Snapshot(chosen.name, chosen.description, (byte[])chosen.bytes.Clone()));
         return true;
     }
 
@@ -141,82 +137,56 @@ public class GooglePlayerTemplate
 
 public class GP_Snapshot
 {
-    public GP_Snapshot(string name, string description, byte[] bytes, DateTime lastModified)
+    public GP_Snapshot(string name, string description, byte[] bytes)
     {
         this.name = name;
         this.description = description;
         this.bytes = bytes;
-        this.lastModified = lastModified;
     }
 
     public string name { get; }
     public string description { get; }
     public byte[] bytes { get; }
-    public DateTime lastModified { get; }
 }
 
-public enum GPBoardTimeSpan { ALL_TIME, WEEK, TODAY }
+public enum GPBoardTimeSpan { ALL_TIME }
 
-public enum GPCollectionType { GLOBAL, FRIENDS }
+public enum GPCollectionType { GLOBAL }
 
 public class GPScore
 {
-    public GPScore(string leaderboardId, string playerId, long score, int rank)
+    public GPScore(string playerId, long score, int rank)
     {
-        LeaderboardId = leaderboardId;
         PlayerId = playerId;
         LongScore = score;
         Rank = rank;
     }
 
-    public string LeaderboardId { get; }
     public string PlayerId { get; }
     public long LongScore { get; }
     /// <summary>1 for the best score of the list it came in.</summary>
     public int Rank { get; }
 }
 
-/// <summary>Keeps every submission; a list holds each player's best within the time span.</summary>
+/// <summary>Keeps each player's best score.</summary>
 public class GPLeaderBoard
 {
-    struct Entry
-    {
-        public string playerId;
-        public long score;
-        public DateTime at;
-    }
+    readonly List<KeyValuePair<string, long>> best = new List<KeyValuePair<string, long>>();
 
-    readonly List<Entry> entries = new List<Entry>();
-    readonly GooglePlayManager owner;
-
-    internal GPLeaderBoard(string id, GooglePlayManager owner)
-    {
-        Id = id;
-        this.owner = owner;
-    }
+    internal GPLeaderBoard(string id) { Id = id; }
 
     public string Id { get; }
 
-    internal void Add(string playerId, long score, DateTime at)
+    internal void Add(string playerId, long score)
     {
-        entries.Add(new Entry { playerId = playerId, score = score, at = at });
+        int i = best.FindIndex(e => e.Key == playerId);
+        if (i < 0) best.Add(new KeyValuePair<string, long>(playerId, score));
+        else if (score > best[i].Value) best[i] = new KeyValuePair<string, long>(playerId, score);
     }
 
     /// <summary>Best first; equal scores keep the order they were reached in.</summary>
     public List<GPScore> GetScoresList(GPBoardTimeSpan timeSpan, GPCollectionType collection)
     {
-        DateTime today = DateTime.Now.Date;
-        DateTime since = timeSpan == GPBoardTimeSpan.TODAY ? today
-            : timeSpan == GPBoardTimeSpan.WEEK ? today.AddDays(-(int)today.DayOfWeek)
-            : DateTime.MinValue;
-        string me = owner.player?.playerId;
-        List<Entry> best = entries
-            .Where(e => e.at >= since)
-            .Where(e => collection == GPCollectionType.GLOBAL || e.playerId == me || owner.friends.Contains(e.playerId))
-            .GroupBy(e => e.playerId)
-            .Select(g => g.OrderByDescending(e => e.score).ThenBy(e => e.at).First())
-            .OrderByDescending(e => e.score).ThenBy(e => e.at)
-            .ToList();
-        return best.Select((e, i) => new GPScore(Id, e.playerId, e.score, i + 1)).ToList();
+        return best.OrderByDescending(e => e.Value).Select((e, i) => new GPScore(e.Key, e.Value, i + 1)).ToList();
     }
 }
