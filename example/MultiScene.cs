@@ -23,9 +23,9 @@ public static class MultiScene
         m.pausePanel.transform.Find("resumeBtn").gameObject.SetActive(false);
         m.guestPanel = Kit.Obj("guestPanel", root, 180, -330);
         m.attackEffect = Kit.Prefab("attackEffect");
-        m.attackEffect.AddComponent<EffectScript>();
+        m.attackEffect.AddComponent<EffectScript>().lifeTime = 1; // the whole curve, to its end
         m.boomEffect = Kit.Prefab("boomEffect");
-        m.boomEffect.AddComponent<EffectScript1>();
+        m.boomEffect.AddComponent<EffectScript1>().lifeTime = 1;
         rtm.battlePanel = m;
         m.rtmManager = rtm;
 
