@@ -204,11 +204,6 @@ namespace UnityEngine
             invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
-        }
-
         static void RunInvokes()
         {
             foreach (PendingInvoke i in invokes.Where(i => i.due <= now + Epsilon).OrderBy(i => i.due).ToList())

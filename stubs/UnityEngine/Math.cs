@@ -10,8 +10,6 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
@@ -103,17 +101,9 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-
-        public static float Abs(float f) { return Math.Abs(f); }
-
-        public static float Min(float a, float b) { return Math.Min(a, b); }
-
-        public static float Max(float a, float b) { return Math.Max(a, b); }
     }
 
     public static class Random
@@ -127,8 +117,6 @@ namespace UnityEngine
 
         /// <summary>A float from min to max, both included.</summary>
         public static float Range(float min, float max) { return min + (float)source.NextDouble() * (max - min); }
-
-        public static float value { get { return (float)source.NextDouble(); } }
 
         public static Vector3 insideUnitSphere
         {

@@ -113,18 +113,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return components.Where(c => !c.isDestroyed).OfType<T>().ToArray(); }
 
-        public T GetComponentInChildren<T>()
-        {
-            T own = GetComponent<T>();
-            if (own != null) return own;
-            foreach (Transform child in transform)
-            {
-                T found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> found = new List<T>();
@@ -180,8 +168,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 
-        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 
         public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
@@ -231,10 +217,6 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
-        public Transform GetChild(int index) { return children[index]; }
-
-        public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-
         /// <summary>Finds a child by name, or by a path such as "a/b"; inactive children too.</summary>
         public Transform Find(string path)
         {
@@ -266,13 +248,9 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) { EngineHost.CancelInvokes(this, methodName); }
 
-        public bool IsInvoking(string methodName) { return EngineHost.IsInvoking(this, methodName); }
-
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineHost.StartCoroutine(this, routine); }
 
         public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }

@@ -37,7 +37,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
         public static readonly List<Touch> touches = new List<Touch>();
 
@@ -48,18 +47,14 @@ namespace UnityEngine
         {
             up.Clear();
             up.UnionWith(down);
-            held.ExceptWith(down);
             down.Clear();
             down.UnionWith(pressed);
-            held.UnionWith(pressed);
             pressed.Clear();
         }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-
-        public static bool GetKey(KeyCode key) { return held.Contains(key); }
 
         public static int touchCount { get { return touches.Count; } }
 
