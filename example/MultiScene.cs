@@ -96,6 +96,7 @@ public static class MultiScene
         GPLeaderBoard board = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetLeaderBoard(Singleton<AdMobManager>.Instance.leaderBoardId);
         if (board != null) o.WriteLine("battle leaderboard: " + string.Join(", ", board.GetScoresList(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL).Select(s => s.PlayerId + " " + s.LongScore)));
         o.WriteLine("next " + Board.Piece(m.nextBlock) + "; current " + Board.Piece(m.current));
+        if (m.guestPanel.transform.Find("Guest_0_0") == null) return; // the fields are built in BattleManager.Start
         StringWriter own = new StringWriter();
         Board.Print(own, m.bgPanel, m.moveBlock);
         string[] rows = own.ToString().TrimEnd().Split('\n');

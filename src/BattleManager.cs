@@ -363,7 +363,7 @@ public class BattleManager : MonoBehaviour {
     /// <summary>
     /// AcadeManager.makeBlock's rule: the cell on top of a random column, not when the column top
     /// is at row h-3 or higher and not when it would complete its row; at most 6 tries. The cell
-    /// is taken at once and shows when its flight arrives (boomBlock).
+    /// is taken and shown when its flight arrives (boomBlock).
     /// </summary>
     void makeBlock()
     {
@@ -389,8 +389,6 @@ public class BattleManager : MonoBehaviour {
             }
             if(cnt == w-1) continue;
 
-            grid[y,x] = 1;
-
             GameObject effectObj = (GameObject) NGUITools.AddChild(effectPanel ,boomEffect);
             effectObj.transform.localPosition = guestPanel.transform.localPosition;
             effectObj.GetComponent<EffectScript1>().setTarget(blocks[y,x],gameObject);
@@ -398,10 +396,11 @@ public class BattleManager : MonoBehaviour {
         }
     }
 
-    /// <summary>Sent by EffectScript1 on arrival; a cell freed meanwhile (new round) stays empty.</summary>
+    /// <summary>Sent by EffectScript1 on arrival; a cell taken meanwhile, or a round ended, drops it.</summary>
     void boomBlock(Block_BG block)
     {
-        if(grid[block.x,block.y] == 0) return;
+        if(gameEnd || grid[block.x,block.y] != 0) return;
+        grid[block.x,block.y] = 1;
         block.setImg(9);
         Singleton<AudioManager>.Instance.Play(Vars.soundSource.getSnd("snd_effect_boom"),0.5f);
     }
@@ -435,7 +434,7 @@ public class BattleManager : MonoBehaviour {
         }else
         {
             connectPanel.CancelInvoke("gamePlay");
-            connectPanel.findMatch();
+            connectPanel.SendMessage("Init");
         }
     }
 
@@ -469,8 +468,8 @@ public class BattleManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Ends the round, saves the stats and submits pointCount*1000 + level, the score Panel_Rank
-    /// splits into points and level.
+    /// Ends the round and saves the stats; a win submits pointCount*1000 + level, the score
+    /// Panel_Rank splits into points and level (a loss changes neither).
     /// </summary>
     void showResult(string result)
     {
@@ -485,7 +484,7 @@ public class BattleManager : MonoBehaviour {
         PlayerPrefs.SetInt("point", pointCount);
         PlayerPrefs.SetInt("level", Vars.level);
         PlayerPrefs.SetInt("levelCount", Vars.levelCount);
-        SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.SubmitScoreById(Singleton<AdMobManager>.Instance.leaderBoardId, pointCount*1000 + Vars.level);
+        if(result == "WIN") SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.SubmitScoreById(Singleton<AdMobManager>.Instance.leaderBoardId, pointCount*1000 + Vars.level);
 
         resultTxt.text = result;
         pausePanel.transform.localPosition = new Vector3(0,0,0);
@@ -502,7 +501,7 @@ public class BattleManager : MonoBehaviour {
         Singleton<AudioManager>.Instance.Play(Vars.soundSource.getSnd("snd_rot"),0.5f);
         if(SA.Common.Pattern.Singleton<GooglePlayRTM>.Instance.currentRoom.status != GP_RTM_RoomStatus.JOINED)
         {
-            connectPanel.findMatch();
+            connectPanel.SendMessage("Init");
             return;
         }
         isReplay = true;

@@ -17,13 +17,15 @@ public class Block_BG : MonoBehaviour
     public UISprite lockImg;
 
     /// <summary>
-    /// Shows image n. The chain, if any, is left as it is.
+    /// Shows image n and takes any chain off; callers put a cell's chain back with setLock.
     /// </summary>
     public void setImg(int n)
     {
         blockNum = n;
         img.spriteName = "block_" + n;
         img.enabled = true;
+        lockNum = 0;
+        if (lockImg != null) lockImg.enabled = false;
     }
 
     /// <summary>

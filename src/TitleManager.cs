@@ -333,6 +333,7 @@ public class TitleManager : MonoBehaviour {
 		Vars.hand = 0;
 		Vars.level = 0;
 		Vars.levelCount = 0;
+		Vars.curLevel = 0;
 		PlayerPrefs.SetInt("bestScore", 0);
 		Application.LoadLevel("Title");
 	}

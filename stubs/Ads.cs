@@ -1,6 +1,6 @@
 // Stand-in for the ads plug-in (banner, interstitial and rewarded ads), written for this port: an
-// ad loads as soon as it is requested, a shown rewarded ad is watched to the end at once, and
-// every call is recorded in Log.
+// ad loads as soon as it is requested, a shown ad covers the app (it loses focus) and closes at
+// once, a shown rewarded ad is watched to the end, and every call is recorded in Log.
 using System;
 using System.Collections.Generic;
 
@@ -34,6 +34,8 @@ namespace Ads
             if (!InterstitialLoaded) return false;
             InterstitialLoaded = false;
             Log.Add("interstitial show");
+            UnityEngine.EngineHost.ApplicationPause(true);
+            UnityEngine.EngineHost.ApplicationPause(false);
             return true;
         }
 
@@ -45,15 +47,17 @@ namespace Ads
 
         /// <summary>
         /// Shows the loaded rewarded ad, which is used up; it is watched to the end and onCompleted
-        /// is called. False, with no call, when none is loaded.
+        /// is called before the app gets its focus back. False, with no call, when none is loaded.
         /// </summary>
         public static bool ShowRewarded(Action onCompleted)
         {
             if (!RewardedLoaded) return false;
             RewardedLoaded = false;
             Log.Add("rewarded show");
+            UnityEngine.EngineHost.ApplicationPause(true);
             Log.Add("rewarded completed");
             onCompleted?.Invoke();
+            UnityEngine.EngineHost.ApplicationPause(false);
             return true;
         }
     }

@@ -198,8 +198,6 @@ public class ArcadeTests
         Scene.Do("click replayBtn", "wait 0.5");
         Assert.False(Kit.OnScreen(M.pausePanel));
         Assert.Equal("0", M.scoreTxt.text);
-        Scene.Do("pause"); // the interstitial shown on replay takes the focus
-        Assert.False(Kit.OnScreen(M.pausePanel));
         Scene.Do("pause");
         Assert.Equal("PAUSE", M.resultTxt.text);
         Assert.True(Kit.OnScreen(M.pausePanel));

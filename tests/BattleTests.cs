@@ -170,6 +170,20 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
+    public void B3_BoomCellInFlightWhileRowsRiseNeverLeavesTheFieldAndItsViewApart()
+    {
+        Round();
+        int[,] grid = (int[,])typeof(BattleManager).GetField("grid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(M);
+        Scene.Do("opponent say BOOM$2", "opponent say ATTACK$1");
+        for (int frame = 0; frame < 80; frame++)
+        {
+            Host.Steps(1);
+            Assert.All(Enumerable.Range(0, 209), i => Assert.Equal(grid[i / 11, i % 11] > 0, Cell(i / 11, i % 11) > 0));
+        }
+        Assert.Empty(Object.FindObjectsOfType(typeof(EffectScript1)));
+    }
+
+    [Fact]
     public void B4_ToppingOutSendsEndAndLoses_ReplayFromBothSidesStartsNewRound()
     {
         Round();
@@ -177,7 +191,7 @@ public class BattleTests : System.IDisposable
         Assert.StartsWith("END$", Sent.Last());
         Assert.Equal(("LOSE", 1), (M.resultTxt.text, PlayerPrefs.GetInt("lose")));
         Assert.True(OnScreen(M.resultTxt));
-        Assert.Equal(2, Score());
+        Assert.Empty(Scores()); // a loss puts no score on the board
         // The opponent asks first: its card is refreshed; the player's replay starts the round 3 s later.
         Scene.Do("opponent say REPLAY$Rival^null^3^kr^3^1^50", "click replayBtn");
         Assert.Equal("3", Text(M.connectPanel.guestObj, "winTxt"));
@@ -194,10 +208,10 @@ public class BattleTests : System.IDisposable
         Assert.Empty(EngineHost.Errors);
     }
 
-    static long Score()
+    static IEnumerable<long> Scores()
     {
         GPLeaderBoard board = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetLeaderBoard(Singleton<AdMobManager>.Instance.leaderBoardId);
-        return board.GetScoresList(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL).Single(s => s.PlayerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId).LongScore;
+        return board.GetScoresList(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL).Where(s => s.PlayerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId).Select(s => s.LongScore);
     }
 
     [Theory]
@@ -212,7 +226,7 @@ public class BattleTests : System.IDisposable
         Scene.Do(command);
         Assert.Equal("WIN", M.resultTxt.text);
         Assert.Equal(new[] { 1, 0, 1010, 3, 0 }, new[] { "win", "lose", "point", "level", "levelCount" }.Select(k => PlayerPrefs.GetInt(k)));
-        Assert.Equal(1010 * 1000 + 3, Score());
+        Assert.Equal(new[] { 1010L * 1000 + 3 }, Scores());
     }
 
     [Fact]
@@ -222,6 +236,7 @@ public class BattleTests : System.IDisposable
         Scene.Do("opponent join", "opponent say " + Rival, "opponent leave", "wait 3.1");
         Assert.Equal(GP_RTM_RoomStatus.AUTO_MATCHING, Room.currentRoom.status);
         Assert.True(OnScreen(M.connectPanel) && M.connectPanel.loading.activeSelf && !M.connectPanel.guestObj.activeSelf);
+        Assert.True(M.connectPanel.exitBtn.activeSelf);
         Assert.False(OnScreen(M.moveBlock));
     }
 

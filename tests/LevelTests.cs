@@ -137,6 +137,9 @@ public class LevelTests
         Scene.Do("click nextBtn", "wait 0.1");
         Assert.Equal(("15", 15), (M.stageTxt.text, Vars.selectLevel));
         Assert.Equal("3_4", Singleton<Levels>.Instance.mission["mission1"].ToString());
+        // Only the chains of map 15 show: none is left from stage 14's board.
+        Assert.Equal(Enumerable.Range(0, 209).Select(i => Singleton<Levels>.Instance.cubes[i / 11, i % 11] % 10),
+            Enumerable.Range(0, 209).Select(i => Cell(i / 11, i % 11).lockImg.enabled ? Cell(i / 11, i % 11).lockNum : 0));
         Scene.Do("click pauseBtn", "wait 0.4", "click homeBtn", "wait 0.4");
         Assert.Equal("StageSelect", EngineHost.CurrentScene);
         Assert.Equal("levelselect_02", Scene.Find<StageBtn>("STAGE 15").stageImg.spriteName);

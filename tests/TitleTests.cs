@@ -197,10 +197,11 @@ public class TitleTests
         Assert.Equal(new[] { "https://play.google.com/store/apps/dev?id=0000000000000000000", "market://details?id=com.example.tetris" },
             Since(EngineHost.OpenedUrls, urls));
         PlayerPrefs.SetInt("curLevel", 5);
+        Vars.curLevel = 5;
         PlayerPrefs.SetInt("snd", 1);
         Scene.Do("click resetBtn", "wait 0.02");
         Assert.Equal(new[] { "Title" }, Since(EngineHost.SceneLoads, loads));
-        Assert.Equal(new[] { 0, 0 }, new[] { PlayerPrefs.GetInt("curLevel"), PlayerPrefs.GetInt("snd") });
+        Assert.Equal(new[] { 0, 0, 0 }, new[] { PlayerPrefs.GetInt("curLevel"), PlayerPrefs.GetInt("snd"), Vars.curLevel });
         Assert.Equal("bt_soundon", TitleScene.Manager.sndBtn.spriteName);
         PlayerPrefs.SetInt("curLevel", 5);
         Scene.Do("key Alpha0");
