@@ -6,10 +6,6 @@ using UnityEngine;
 /// </summary>
 public class PadBtn : MonoBehaviour
 {
-    /// <summary>
-    /// The button's sprite; its own UISprite when not set.
-    /// </summary>
-    public UISprite img;
     public bool isOn = false;
 
     static readonly Color pressedColor = new Color(0.6f, 0.6f, 0.6f, 1f);
@@ -28,7 +24,7 @@ public class PadBtn : MonoBehaviour
 
     void setLook()
     {
-        if (img == null) img = GetComponent<UISprite>();
+        UISprite img = GetComponent<UISprite>();
         if (img == null) return;
         img.color = isOn ? pressedColor : Color.white;
     }

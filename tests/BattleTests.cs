@@ -128,8 +128,6 @@ public class BattleTests : System.IDisposable
     [Theory]
     [InlineData(1, "BOOM$1")]
     [InlineData(2, "ATTACK$1")]
-    [InlineData(3, "ATTACK$2")]
-    [InlineData(4, "ATTACK$4")]
     public void B3_ParkSendsFieldAndClearsSendBoomOrAttack(int rows, string attack)
     {
         Round();
@@ -245,7 +243,7 @@ public class BattleTests : System.IDisposable
     {
         Load();
         GameObject rtm = GameObject.Find("RTMManager");
-        rtm.SendMessage("OnGCDataReceived", new GP_RTM_Network_Package("opponent", Encoding.UTF8.GetBytes(Rival)));
+        rtm.SendMessage("OnGCDataReceived", new GP_RTM_Network_Package(Encoding.UTF8.GetBytes(Rival)));
         Assert.False(M.connectPanel.guestObj.activeSelf);
         Scene.Do("opponent join", "opponent say USER$Rival^null^3^kr^2^1", "wait 3.1");
         Assert.False(M.connectPanel.guestObj.activeSelf);

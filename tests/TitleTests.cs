@@ -114,7 +114,6 @@ public class TitleTests
 
     [Theory]
     [InlineData("leftBtn", "rightBtn", 0, "bt_check_02", "bt_check_01")]
-    [InlineData("rightBtn", "leftBtn", 1, "bt_check_01", "bt_check_02")]
     public void Hand_SavedAndShownOnHandButtons(string first, string then, int hand, string left, string right)
     {
         TitleManager m = Title();

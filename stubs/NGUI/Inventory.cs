@@ -77,8 +77,6 @@ public class InvGameItem
             return quality + " " + mBaseItem.name;
         }
     }
-
-    public override string ToString() { return name; }
 }
 
 /// <summary>A list of base items; the scene may hold several, told apart by databaseID.</summary>
@@ -163,19 +161,6 @@ public class InvEquipment : MonoBehaviour
         equippedItems[index] = item;
         Attach(slot, item != null ? item.baseItem.attachment : null);
         return previous;
-    }
-
-    /// <summary>Takes the item off wherever it is worn; false when it is not worn.</summary>
-    public bool Unequip(InvGameItem item)
-    {
-        if (item == null || equippedItems == null) return false;
-        for (int i = 0; i < equippedItems.Length; i++)
-        {
-            if (equippedItems[i] != item) continue;
-            Replace((InvBaseItem.Slot)(i + 1), null);
-            return true;
-        }
-        return false;
     }
 
     public InvGameItem GetItem(InvBaseItem.Slot slot)

@@ -7,18 +7,13 @@ public class AndroidGoogleAnalytics : SA.Common.Pattern.Singleton<AndroidGoogleA
     /// <summary>Every call in order, e.g. "start", "tracker UA-1", "view TITLE", "event GET/hexa/1/1".</summary>
     public static readonly List<string> Log = new List<string>();
 
-    public bool IsTracking { get; private set; }
-    public string TrackerId { get; private set; }
-
     public void StartTracking()
     {
-        IsTracking = true;
         Log.Add("start");
     }
 
     public void SetTrackerID(string trackerId)
     {
-        TrackerId = trackerId;
         Log.Add("tracker " + trackerId);
     }
 

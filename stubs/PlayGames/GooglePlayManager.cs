@@ -61,7 +61,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
         GPLeaderBoard board;
         if (!leaderBoards.TryGetValue(leaderboardId, out board))
         {
-            board = new GPLeaderBoard(leaderboardId);
+            board = new GPLeaderBoard();
             leaderBoards[leaderboardId] = board;
         }
         board.Add(playerId, score);
@@ -115,9 +115,6 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
         ActionGameSaveLoaded(new GP_Snapshot(chosen.name, chosen.description, (byte[])chosen.bytes.Clone()));
         return true;
     }
-
-    /// <summary>Host side: the person closes the saved-games screen without picking.</summary>
-    public void CloseSavedGamesUI() { savedGamesOpen = false; }
 }
 
 public class GooglePlayerTemplate
@@ -172,10 +169,6 @@ public class GPScore
 public class GPLeaderBoard
 {
     readonly List<KeyValuePair<string, long>> best = new List<KeyValuePair<string, long>>();
-
-    internal GPLeaderBoard(string id) { Id = id; }
-
-    public string Id { get; }
 
     internal void Add(string playerId, long score)
     {

@@ -18,31 +18,19 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
     public static readonly List<string> Sent = new List<string>();
 
     int variant;
-    int roomCount;
     string opponentId;
 
     /// <summary>The room this device is in; its status is NONE when there is none.</summary>
-    public GP_RTM_Room currentRoom { get; private set; } = new GP_RTM_Room("", 0);
+    public GP_RTM_Room currentRoom { get; private set; } = new GP_RTM_Room(0);
 
-    string MyId
-    {
-        get
-        {
-            GooglePlayerTemplate me = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player;
-            return me != null ? me.playerId : "local";
-        }
-    }
-
-    /// <summary>Only players asking with the same variant are matched together.</summary>
+    /// <summary>The variant the next room is opened with; the host's opponent joins whatever the variant.</summary>
     public void SetVariant(int value) { variant = value; }
 
     /// <summary>Opens a new room that waits for an automatic match; a room already open is left first.</summary>
     public void FindMatch(int minPlayers, int maxPlayers)
     {
         if (currentRoom.status != GP_RTM_RoomStatus.NONE) LeaveRoom();
-        roomCount++;
-        currentRoom = new GP_RTM_Room("room_" + roomCount, variant);
-        currentRoom.participantIds.Add(MyId);
+        currentRoom = new GP_RTM_Room(variant);
         currentRoom.status = GP_RTM_RoomStatus.AUTO_MATCHING;
         ActionRoomCreated(GP_GamesStatusCodes.STATUS_OK);
         ActionRoomUpdated(currentRoom);
@@ -59,9 +47,8 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
     {
         if (currentRoom.status == GP_RTM_RoomStatus.NONE) return;
         opponentId = null;
-        currentRoom.participantIds.Clear();
         currentRoom.status = GP_RTM_RoomStatus.NONE;
-        ActionLeftRoom(new GP_RTM_Result(GP_GamesStatusCodes.STATUS_OK, currentRoom.id));
+        ActionLeftRoom(new GP_RTM_Result());
         ActionRoomUpdated(currentRoom);
     }
 
@@ -78,7 +65,6 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
         ActionRoomUpdated(room);
         if (room != currentRoom || room.status != GP_RTM_RoomStatus.CONNECTING) return false;
         opponentId = playerId;
-        room.participantIds.Add(playerId);
         room.status = GP_RTM_RoomStatus.JOINED;
         ActionRoomUpdated(room);
         return true;
@@ -88,7 +74,7 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
     public bool OpponentSay(string message)
     {
         if (currentRoom.status != GP_RTM_RoomStatus.JOINED || opponentId == null) return false;
-        ActionDataRecieved(new GP_RTM_Network_Package(opponentId, Encoding.UTF8.GetBytes(message)));
+        ActionDataRecieved(new GP_RTM_Network_Package(Encoding.UTF8.GetBytes(message)));
         return true;
     }
 
@@ -108,7 +94,6 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
         if (room == currentRoom && opponentId == gone[0])
         {
             opponentId = null;
-            room.participantIds.Remove(gone[0]);
             LeaveRoom();
         }
         return true;
@@ -117,50 +102,31 @@ public class GooglePlayRTM : SA.Common.Pattern.Singleton<GooglePlayRTM>
 
 public enum GP_RTM_RoomStatus { NONE, INVITING, AUTO_MATCHING, CONNECTING, JOINED }
 
-public enum GP_RTM_PackageType { Reliable, Unreliable }
+public enum GP_RTM_PackageType { Reliable }
 
-public enum GP_GamesStatusCodes
-{
-    STATUS_OK,
-    STATUS_INTERNAL_ERROR,
-    STATUS_CLIENT_RECONNECT_REQUIRED,
-    STATUS_REAL_TIME_ROOM_NOT_JOINED,
-}
+public enum GP_GamesStatusCodes { STATUS_OK }
 
 public class GP_RTM_Room
 {
-    public GP_RTM_Room(string id, int variant)
+    public GP_RTM_Room(int variant)
     {
-        this.id = id;
         this.variant = variant;
     }
 
-    public string id { get; }
     public int variant { get; }
     public GP_RTM_RoomStatus status { get; internal set; }
-    public List<string> participantIds { get; } = new List<string>();
 }
 
 public class GP_RTM_Network_Package
 {
-    public GP_RTM_Network_Package(string participantId, byte[] buffer)
+    public GP_RTM_Network_Package(byte[] buffer)
     {
-        this.participantId = participantId;
         this.buffer = buffer;
     }
 
-    public string participantId { get; }
     public byte[] buffer { get; }
 }
 
 public class GP_RTM_Result
 {
-    public GP_RTM_Result(GP_GamesStatusCodes status, string roomId)
-    {
-        this.status = status;
-        this.roomId = roomId;
-    }
-
-    public GP_GamesStatusCodes status { get; }
-    public string roomId { get; }
 }

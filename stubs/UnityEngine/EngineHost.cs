@@ -52,8 +52,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { Objects.Add(go); }
 
-        public static IEnumerable<GameObject> AllObjects { get { return Objects.ToList(); } }
-
         /// <summary>Destroys the current scene and builds the named one at once.</summary>
         public static void LoadSceneNow(string name)
         {

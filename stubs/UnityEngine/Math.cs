@@ -10,12 +10,6 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-
-        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
-
         public override string ToString() { return "(" + x + ", " + y + ")"; }
     }
 
@@ -72,8 +66,6 @@ namespace UnityEngine
                 a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
                 a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
         }
-
-        public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
     }
 
     public struct Color
@@ -81,8 +73,6 @@ namespace UnityEngine
         public float r, g, b, a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-        public Color(float r, float g, float b) : this(r, g, b, 1) { }
 
         public static Color red { get { return new Color(1, 0, 0, 1); } }
 

@@ -51,8 +51,6 @@ namespace UnityEngine
             return EngineHost.Clone(original, position, rotation);
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)EngineHost.Clone(original, null, null); }
-
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 
         public static Object[] FindObjectsOfType(Type type)
@@ -164,10 +162,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 
         public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
@@ -195,7 +189,6 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
-            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
         /// <summary>Setting the parent keeps the world position, as Unity does.</summary>

@@ -15,21 +15,11 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode
-    {
-        None, Backspace, Tab, Return, Escape, Space,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow,
-    }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum KeyCode { Escape, Space, Alpha0, Alpha1, Alpha2, A, UpArrow, DownArrow, RightArrow, LeftArrow }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public TouchPhase phase;
     }
 
     public static class Input
@@ -67,7 +57,7 @@ namespace UnityEngine
         public static int height = 1280;
     }
 
-    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
 
     public static class Application
     {
@@ -116,18 +106,11 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
 
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return values.TryGetValue(key, out string v) ? v : defaultValue;
-        }
-
         public static void SetString(string key, string value)
         {
             values[key] = value;
             Write();
         }
-
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
 
         public static void DeleteAll()
         {
@@ -136,9 +119,6 @@ namespace UnityEngine
         }
 
         public static void Save() { Write(); }
-
-        /// <summary>Every saved key and value, for the host's display and for saved games.</summary>
-        public static IDictionary<string, string> All { get { return new Dictionary<string, string>(values); } }
     }
 
     public static class Resources
