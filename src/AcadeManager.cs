@@ -746,12 +746,12 @@ public class AcadeManager : MonoBehaviour {
     }
     
     /// <summary>
-    /// Game-over test at spawn. blocks[17,5] is the spawn cell (row h-2, column 5), and any overlap
-    /// of the new piece with filled cells ends the game.
+    /// Game-over test at spawn. The spawn cell is row h-2, column 5 (one row lower for piece 7 in
+    /// rotations 1 to 3), and any overlap of the new piece with filled cells ends the game.
     /// </summary>
     void checkEnd()
     {
-        Block_BG pos = blocks[17,5];
+        Block_BG pos = getGrid(moveBlock.transform.localPosition);
 
         if(pos != null)
         {
@@ -1364,29 +1364,6 @@ public class AcadeManager : MonoBehaviour {
         
         
         
-        if(Input.GetKeyDown(KeyCode.Space))
-        {
-            ROTATE_PRESS();
-        }
-        
-        // Arrow keys are crossed on purpose to match the pad: LEFT() moves toward +x and RIGHT()
-        // toward -x.
-        if(Input.GetKeyDown(KeyCode.RightArrow))
-        {
-            LEFT();
-        }
-        if(Input.GetKeyDown(KeyCode.LeftArrow))
-        {
-            RIGHT();
-        }
-        if(Input.GetKeyDown(KeyCode.UpArrow))
-        {
-            UP();
-        }
-        if(Input.GetKeyDown(KeyCode.DownArrow))
-        {
-            DOWN();
-        }
         if(Input.GetKeyUp(KeyCode.LeftArrow) || Input.GetKeyUp(KeyCode.RightArrow) || Input.GetKeyUp(KeyCode.UpArrow) || Input.GetKeyUp(KeyCode.DownArrow))
         {
             PAD_RELEASE();
@@ -1448,6 +1425,30 @@ public class AcadeManager : MonoBehaviour {
         if(gameEnd) return;
         
         if(pause) return;
+        
+        if(Input.GetKeyDown(KeyCode.Space))
+        {
+            ROTATE_PRESS();
+        }
+        
+        // Arrow keys are crossed on purpose to match the pad: LEFT() moves toward +x and RIGHT()
+        // toward -x.
+        if(Input.GetKeyDown(KeyCode.RightArrow))
+        {
+            LEFT();
+        }
+        if(Input.GetKeyDown(KeyCode.LeftArrow))
+        {
+            RIGHT();
+        }
+        if(Input.GetKeyDown(KeyCode.UpArrow))
+        {
+            UP();
+        }
+        if(Input.GetKeyDown(KeyCode.DownArrow))
+        {
+            DOWN();
+        }
         
         // Auto-repeat for a held pad direction. The LEFT/RIGHT/DOWN methods count down
         // padPressTime on each call and only act when it reaches 0.
@@ -1946,8 +1947,9 @@ public class AcadeManager : MonoBehaviour {
     }
     
     /// <summary>
-    /// Continue sequence: cover the field, rebuild it from the level via gameReset, hide the piece
-    /// that gameReset spawned, uncover the field, then spawn a fresh piece.
+    /// Continue sequence: cover the field, rebuild it from the level via gameReset (as a first
+    /// stage, so that it spawns at once and starts no showStage), hide the piece that gameReset
+    /// spawned, uncover the field, then spawn a fresh piece.
     /// </summary>
     IEnumerator continueRemove()
     {
@@ -1958,6 +1960,7 @@ public class AcadeManager : MonoBehaviour {
             yield return new WaitForSeconds(0.02f);
         }
         
+        isFirstStage = true;
         gameReset();
         
         moveBlock.transform.localPosition = new Vector3(0,1000,0);

@@ -14,6 +14,7 @@ public class EquipRandomItem : MonoBehaviour
 		if (equipment == null) return;
 
 		// Don't equip items if there is no database
+		if (InvDatabase.list.Length == 0) return;
 		var items = InvDatabase.list[0].items;
 		if (items.Count == 0) return;
 		int qmax = 12;

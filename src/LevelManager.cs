@@ -171,11 +171,12 @@ public class LevelManager : MonoBehaviour {
 	/// <summary>
 	/// Periodic events are stored as interval+1 and counted down, firing on reaching 1. Example:
 	/// lineUp 3 gives upCount 4, so a row rises after every third parked piece. A value of 0 leaves
-	/// the counter unset, so that event never fires. upCount and createCount are not reset here
-	/// when the value is 0.
+	/// the counter at 0, so that event never fires.
 	/// </summary>
 	void setMission(){
 		mManager.setMission(stageNum);
+		upCount = 0;
+		createCount = 0;
 		
 		if(int.Parse(Singleton<Levels>.Instance.status["lineUp"].ToString()) > 0){
 			upCount = int.Parse(Singleton<Levels>.Instance.status["lineUp"].ToString()) +1;
@@ -387,13 +388,6 @@ public class LevelManager : MonoBehaviour {
 		isContinue = false;
 		setMission();
 		
-		// Level speed values are percentages off a 1-second fall step. Example: startSpeed 40
-		// gives 0.6 s. The result never goes below maxSpeed.
-		downTime = 1 - float.Parse(Singleton<Levels>.Instance.status["startSpeed"].ToString())*0.01f;
-		if(downTime < maxSpeed){
-			downTime = maxSpeed;
-		}
-		
 		// maxSpeed is optional in the level data. When it is missing or 0, the 0.06 s default is
 		// used.
 		if(Singleton<Levels>.Instance.status.ToJson().Contains("maxSpeed")){
@@ -407,6 +401,13 @@ public class LevelManager : MonoBehaviour {
 			}
 		}else{
 			maxSpeed = 0.06f;
+		}
+		
+		// Level speed values are percentages off a 1-second fall step. Example: startSpeed 40
+		// gives 0.6 s. The result never goes below maxSpeed.
+		downTime = 1 - float.Parse(Singleton<Levels>.Instance.status["startSpeed"].ToString())*0.01f;
+		if(downTime < maxSpeed){
+			downTime = maxSpeed;
 		}
 		
 		comboImg.enabled = false;
@@ -681,11 +682,11 @@ public class LevelManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Tests the current piece at the spawn cell (row h-2, column 5). Cells above the board are
-	/// ignored.
+	/// Tests the current piece at its spawn cell (row h-2, column 5, or one row lower for piece 7
+	/// in rotations 1 to 3). Cells above the board are ignored.
 	/// </summary>
 	void checkEnd(){
-		Block_BG end = blocks[h-2, 5];
+		Block_BG end = getGrid(moveBlock.transform.localPosition);
 		
 		if(end != null){
 			int x = end.x;
@@ -898,11 +899,9 @@ public class LevelManager : MonoBehaviour {
 				}
 			}
 			
-			
+			score += 8;
+			scoreTxt.text = score.ToString();
 		}
-		
-		score += 8;
-		scoreTxt.text = score.ToString();
 		
 		yield return new WaitForSeconds(0.1f);
 		
@@ -1226,6 +1225,9 @@ public class LevelManager : MonoBehaviour {
 		
 		gameEnd = true;
 
+		if(score > bestScore){
+			bestScore = score;
+		}
 		Singleton<AdMobManager>.Instance.submitArcadeScore(bestScore);
 		
 		if(!isContinue && continueTime < 3 && Singleton<AdMobManager>.Instance.isRewardAdsReady()){
@@ -1272,23 +1274,6 @@ public class LevelManager : MonoBehaviour {
 		}
 		if(Input.GetKeyDown(KeyCode.Alpha2)){
 			makeBlock();	
-		}
-		if(Input.GetKeyDown(KeyCode.Space)){
-			ROTATE_PRESS();
-		}
-		// LEFT moves toward +x and checks wall_l, while RIGHT moves toward -x. The arrow keys are
-		// bound crosswise to match this.
-		if(Input.GetKeyDown(KeyCode.RightArrow)){
-			LEFT();
-		}
-		if(Input.GetKeyDown(KeyCode.LeftArrow)){
-			RIGHT();
-		}
-		if(Input.GetKeyDown(KeyCode.UpArrow)){
-			UP();
-		}
-		if(Input.GetKeyDown(KeyCode.DownArrow)){
-			DOWN();
 		}
 		if(Input.GetKeyUp(KeyCode.LeftArrow) || Input.GetKeyUp(KeyCode.RightArrow) || Input.GetKeyUp(KeyCode.UpArrow) || Input.GetKeyUp(KeyCode.DownArrow)){
 			PAD_RELEASE();
@@ -1341,6 +1326,23 @@ public class LevelManager : MonoBehaviour {
 			return;
 		}
 		
+		if(Input.GetKeyDown(KeyCode.Space)){
+			ROTATE_PRESS();
+		}
+		// LEFT moves toward +x and checks wall_l, while RIGHT moves toward -x. The arrow keys are
+		// bound crosswise to match this.
+		if(Input.GetKeyDown(KeyCode.RightArrow)){
+			LEFT();
+		}
+		if(Input.GetKeyDown(KeyCode.LeftArrow)){
+			RIGHT();
+		}
+		if(Input.GetKeyDown(KeyCode.UpArrow)){
+			UP();
+		}
+		if(Input.GetKeyDown(KeyCode.DownArrow)){
+			DOWN();
+		}
 		// A held pad direction repeats every frame. The handlers pace it through padPressTime.
 		if(pressNum != 0){
 			if(pressNum == 1){

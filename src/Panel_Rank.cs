@@ -53,13 +53,15 @@ public class Panel_Rank : MonoBehaviour
             
             GooglePlayerTemplate player = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetPlayerById(scores[i].PlayerId);
             string url = "null";
+            string playerName = "";
             if (player != null)
             {
+                playerName = player.name;
                 if (player.hasIconImage) url = player.iconImageUrl;
             }
-            listPref.GetComponent<rankList>().setRank(i + 1, a, player.name, b, url);
+            listPref.GetComponent<rankList>().setRank(i + 1, a, playerName, b, url);
             // Highlights the signed-in player's own row.
-            if (player.playerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId) listPref.GetComponent<UISprite>().color = Color.red;
+            if (player != null && player.playerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId) listPref.GetComponent<UISprite>().color = Color.red;
 
             num++;
         }

@@ -15,10 +15,10 @@ public class breakChine : MonoBehaviour {
 	{
 		img.spriteName = "chain01_0" + num;
 		num++;
-		// num is incremented before the test, so frame 04 is shown and destruction happens on the
-		// following step without a frame 05.
+		// num is incremented before the test, so frame 04 is shown for its 0.2 s before the
+		// object goes, without a frame 05.
 		if(num == 5)
-			Destroy(gameObject);
+			Destroy(gameObject, 0.2f);
 		else
 			Invoke("motion", 0.2f);
 	}

@@ -228,6 +228,19 @@ public class ArcadeTests
     }
 
     [Fact]
+    public void AContinueOnALaterStageSpawnsOnceAndLeavesTheMusicPlaying()
+    {
+        Start(2);
+        TopOut();
+        Scene.Do("send AcadeManager BtnBoxClickUp", "click continueBtn");
+        for (int i = 0; i < 200 && Pos.y >= 1000; i++) Host.Steps(1);
+        int sounds = AudioSource.Log.Count, next = M.nextBlock.blockNum * 4 + M.nextBlock.rotNum;
+        Scene.Do("wait 0.5");
+        Assert.Equal(next, M.nextBlock.blockNum * 4 + M.nextBlock.rotNum);
+        Assert.DoesNotContain(AudioSource.Log.Skip(sounds), s => s.StartsWith("music"));
+    }
+
+    [Fact]
     public void APaidPurchaseContinuesTheGame()
     {
         Start();

@@ -16,19 +16,12 @@ public class BattleTests : System.IDisposable
     static int players;
     int sent;
 
-    /// <summary>Signed in as a new player, so the battle board holds only this test's scores.</summary>
-    static void SignIn(GooglePlayerTemplate player)
-    {
-        SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Disconnect();
-        GooglePlayConnection.LocalPlayer = player;
-        SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
-    }
-
-    public void Dispose() { SignIn(signedIn); }
+    public void Dispose() { Scene.SignIn(signedIn); }
 
     void Load()
     {
-        SignIn(new GooglePlayerTemplate("battle_" + ++players, "Player", null));
+        // Signed in as a new player, so the battle board holds only this test's scores.
+        Scene.SignIn(new GooglePlayerTemplate("battle_" + ++players, "Player", null));
         Vars.countryCode = "en";
         Scene.Load("Multi");
         Vars.level = 2;

@@ -114,13 +114,13 @@ public class LevelTests
         Assert.Equal(".....7.....", Row(0));
         Assert.Equal(".....7.....", Row(1));
         Assert.Equal("", Row(2).Trim('.'));
-        // 8 for the piece, 400 for two rows, and 8 again from the repeat pass that parks nothing.
-        Assert.Equal(("416", "x2"), (M.scoreTxt.text, M.comboImg.spriteName));
+        // 8 for the piece and 400 for two rows; the repeat pass parks nothing and scores nothing.
+        Assert.Equal(("408", "x2"), (M.scoreTxt.text, M.comboImg.spriteName));
         Assert.True(M.comboImg.enabled);
         Assert.Equal("x3", Count(M.mManager.mission_2));
         Drop(1, 0, "LLLLL");
         Assert.Equal("11...7.....", Row(0));
-        Assert.Equal("424", M.scoreTxt.text);
+        Assert.Equal("416", M.scoreTxt.text);
     }
 
     [Fact]
@@ -162,11 +162,17 @@ public class LevelTests
             if (park == 10) before = Fall();
         }
         Assert.Equal((24, 23), (before, Fall()));
+        // Stage 20 raises no rows: nothing is left of stage 19's count.
+        Play(19);
+        Scene.Do("key Alpha1", "wait 4", "click nextBtn", "wait 0.1");
+        Assert.Equal(("20", 0), (M.stageTxt.text, (int)typeof(LevelManager).GetField("upCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(M)));
     }
 
     [Fact]
     public void L6_GameOverOffersContinueThreeTimesThenFail_PauseResumeReplayHome()
     {
+        GooglePlayerTemplate signedIn = GooglePlayConnection.LocalPlayer;
+        Scene.SignIn(new GooglePlayerTemplate("level_player", "Player", null));
         Play(40);
         Singleton<AdMobManager>.Instance.RequestAd();
         Scene.Do("pause");
@@ -180,6 +186,8 @@ public class LevelTests
             TopOut();
             Assert.True(Kit.OnScreen(M.continuePanel));
             Assert.Equal("LEVEL 40", M.continueLevelTxt.text);
+            if (round == 0) Assert.Equal(M.scoreTxt.text, SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetLeaderBoard("leaderboard_arcade")
+                .GetScoresList(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL).Single(s => s.PlayerId == "level_player").LongScore.ToString());
             Scene.Do("click continueBtn", "wait 1.5");
             Assert.Equal('7', Row(7)[5]);
             Assert.True(Enumerable.Range(8, 11).All(r => Row(r) == "..........."));
@@ -202,6 +210,7 @@ public class LevelTests
         Scene.Do("key Escape");
         Assert.Equal("StageSelect", EngineHost.CurrentScene);
         Assert.Empty(EngineHost.Errors);
+        Scene.SignIn(signedIn);
     }
 
     [Fact]

@@ -47,7 +47,7 @@ public class PartsTests
     [InlineData(typeof(T_Effect), 0.4f)]
     [InlineData(typeof(ClearEffect), 1f)]
     [InlineData(typeof(scoreEff), 0.7f)]
-    [InlineData(typeof(breakChine), 0.6f)]
+    [InlineData(typeof(breakChine), 0.8f)]
     public void EffectsRemoveThemselvesOnTime(Type type, float seconds)
     {
         Scene.Load("Inventory");

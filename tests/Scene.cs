@@ -30,6 +30,13 @@ public static class Scene
         Host.Steps(1);
     }
 
+    public static void SignIn(GooglePlayerTemplate player)
+    {
+        SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Disconnect();
+        GooglePlayConnection.LocalPlayer = player;
+        SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
+    }
+
     public static string Do(params string[] commands)
     {
         StringWriter o = new StringWriter();

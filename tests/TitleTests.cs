@@ -226,12 +226,14 @@ public class TitleTests
             string board = Singleton<AdMobManager>.Instance.leaderBoardId;
             for (int i = 1; i <= 32; i++) Play.AddPlayerScore(board, new GooglePlayerTemplate("p" + i, "P" + i, null), i * 1000 + i % 7);
             Play.AddPlayerScore(board, Play.player, 31 * 1000 + 12);
+            Play.GetLeaderBoard(board).Add("not_loaded", 20500); // a player the plug-in has not loaded
             Scene.Do("click rankBtn");
             List<rankList> rows = TitleScene.Rank.panel.GetComponentsInChildren<rankList>().ToList();
             Assert.Equal(30, rows.Count);
             Assert.Equal(new[] { "1", "32", "P32", "LV.4" }, new[] { rows[0].rankTxt.text, rows[0].pointTxt.text, rows[0].nameTxt.text, rows[0].levelTxt.text });
             Assert.Equal(new[] { 1 }, rows.Select((r, i) => (r, i)).Where(x => x.r.GetComponent<UISprite>().color == Color.red).Select(x => x.i));
             Assert.Equal(new[] { "31", "Player" }, new[] { rows[1].pointTxt.text, rows[1].nameTxt.text });
+            Assert.Equal(new[] { "14", "20", "", "LV.500" }, new[] { rows[13].rankTxt.text, rows[13].pointTxt.text, rows[13].nameTxt.text, rows[13].levelTxt.text });
 
             Scene.Do("click myRankBtn");
             rankList mine = TitleScene.Rank.myRank;

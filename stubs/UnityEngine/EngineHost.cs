@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> pendingDestroy = new List<Object>();
+        static readonly List<KeyValuePair<Object, double>> timedDestroy = new List<KeyValuePair<Object, double>>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static bool building;
         static string pendingScene;
@@ -113,6 +114,11 @@ namespace UnityEngine
                 if (b.started && b.enabled && !b.isDestroyed && b.gameObject.activeInHierarchy) CallMessage(b, "Update");
             RunInvokes();
             RunCoroutines();
+            foreach (var d in timedDestroy.Where(d => d.Value <= now + Epsilon).ToList())
+            {
+                timedDestroy.Remove(d);
+                QueueDestroy(d.Key);
+            }
             FlushDestroy();
             if (pendingScene != null) LoadPendingScene();
         }
@@ -282,6 +288,11 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj)
         {
             if (obj && !pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
+        }
+
+        internal static void QueueDestroy(Object obj, float seconds)
+        {
+            timedDestroy.Add(new KeyValuePair<Object, double>(obj, now + seconds));
         }
 
         static void FlushDestroy()

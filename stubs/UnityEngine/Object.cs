@@ -35,6 +35,9 @@ namespace UnityEngine
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) { EngineHost.QueueDestroy(obj); }
 
+        /// <summary>Takes effect at the end of the frame in which the delay has passed.</summary>
+        public static void Destroy(Object obj, float t) { EngineHost.QueueDestroy(obj, t); }
+
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
