@@ -574,7 +574,7 @@ public class AcadeManager : MonoBehaviour {
         {
             for(int j = 0 ; j < w ; j ++)
             {
-                GameObject block_ = (GameObject)NGUITools.AddChild(bgPanel,bgObj);
+                GameObject block_ = NGUITools.AddChild(bgPanel,bgObj);
                 Block_BG b = block_.GetComponent<Block_BG>();
                 b.name = "Line_"+i+"_"+j;
                 b.transform.localPosition = new Vector3((startx+(j*GRID.size)),(i*GRID.size) - 310 - 27 , 0);
@@ -918,7 +918,7 @@ public class AcadeManager : MonoBehaviour {
     /// Locks the piece into the grid, then scores, clears full rows, applies the mission and
     /// hazards, and spawns the next piece. isPark blocks input and gravity until the next spawn.
     /// </summary>
-    System.Collections.IEnumerator parkBlock()
+    IEnumerator parkBlock()
     {
         if(holdBtn != null)
         {
@@ -1013,12 +1013,12 @@ public class AcadeManager : MonoBehaviour {
                     grid[i-fillLineCount,j] = 0;
                     blocks[i-fillLineCount,j].hide();
                     
-                    GameObject effectObj = (GameObject) NGUITools.AddChild(effectPanel ,effect);
+                    GameObject effectObj = NGUITools.AddChild(effectPanel ,effect);
                     effectObj.transform.localPosition = blocks[i-fillLineCount,j].transform.localPosition;
                     //이펙트 만들어줌
                 }
                 
-                GameObject scoreEffectObj = (GameObject) NGUITools.AddChild(effectPanel ,scoreEffect);
+                GameObject scoreEffectObj = NGUITools.AddChild(effectPanel ,scoreEffect);
                 scoreEffectObj.transform.localPosition = new Vector3(-76,blocks[i-fillLineCount,0].transform.localPosition.y,0);
                 scoreEffectObj.GetComponent<UILabel>().text = "100";
                 

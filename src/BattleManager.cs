@@ -389,7 +389,7 @@ public class BattleManager : MonoBehaviour {
             }
             if(cnt == w-1) continue;
 
-            GameObject effectObj = (GameObject) NGUITools.AddChild(effectPanel ,boomEffect);
+            GameObject effectObj = NGUITools.AddChild(effectPanel ,boomEffect);
             effectObj.transform.localPosition = guestPanel.transform.localPosition;
             effectObj.GetComponent<EffectScript1>().setTarget(blocks[y,x],gameObject);
             return;
@@ -667,7 +667,7 @@ public class BattleManager : MonoBehaviour {
                 grid[row,j] = 0;
                 blocks[row,j].hide();
 
-                GameObject effectObj = (GameObject) NGUITools.AddChild(effectPanel ,effect);
+                GameObject effectObj = NGUITools.AddChild(effectPanel ,effect);
                 effectObj.transform.localPosition = blocks[row,j].transform.localPosition;
             }
 
@@ -736,7 +736,7 @@ public class BattleManager : MonoBehaviour {
             string[] attacks = {"BOOM$1", "ATTACK$1", "ATTACK$2", "ATTACK$4"};
             rtmManager.sendMessage(attacks[fillLineCount-1]);
 
-            GameObject attackObj = (GameObject) NGUITools.AddChild(effectPanel ,attackEffect);
+            GameObject attackObj = NGUITools.AddChild(effectPanel ,attackEffect);
             attackObj.transform.localPosition = new Vector3(-105,0,0);
             Singleton<AudioManager>.Instance.Play(Vars.soundSource.getSnd("snd_effect"),0.5f);
         }

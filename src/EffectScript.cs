@@ -74,7 +74,6 @@ public class EffectScript : MonoBehaviour
 	private double Dist(Vector3 P1, Vector3 P2)
 	{
 		// The distance uses x and y only; z is ignored.
-		double dist = Mathf.Sqrt((P1.x - P2.x) * (P1.x - P2.x) + (P1.y - P2.y) * (P1.y - P2.y));
-		return dist;
+		return Mathf.Sqrt((P1.x - P2.x) * (P1.x - P2.x) + (P1.y - P2.y) * (P1.y - P2.y));
 	}
 }

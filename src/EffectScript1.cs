@@ -92,7 +92,6 @@ public class EffectScript1 : MonoBehaviour
 	
 	private double Dist(Vector3 P1, Vector3 P2)
 	{
-		double dist = Mathf.Sqrt((P1.x - P2.x) * (P1.x - P2.x) + (P1.y - P2.y) * (P1.y - P2.y));
-		return dist;
+		return Mathf.Sqrt((P1.x - P2.x) * (P1.x - P2.x) + (P1.y - P2.y) * (P1.y - P2.y));
 	}
 }

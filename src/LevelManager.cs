@@ -157,7 +157,7 @@ public class LevelManager : MonoBehaviour {
 	void Awake(){
 		if(Vars.screenWid == 0){
 			float maxWid = 1600/960f;
-			float curWid = (float)Screen.height / (float)Screen.width;
+			float curWid = (float)Screen.height / Screen.width;
      		Vars.screenWid = maxWid / curWid; 
 			if(Vars.screenWid < 0.91f){
 				Vars.screenWid = 1f;
@@ -495,9 +495,7 @@ public class LevelManager : MonoBehaviour {
 	}
 	
 	int getRot(){
-		int num = UnityEngine.Random.Range(0,4);
-		
-		return num;
+		return UnityEngine.Random.Range(0,4);
 	}
 	
 	/// <summary>
@@ -1681,7 +1679,7 @@ public class LevelManager : MonoBehaviour {
 	void setPos(){
 		if(Vars.screenWid == 0){
 			float maxWid = 1600/960f;
-			float curWid = (float)Screen.height / (float)Screen.width;
+			float curWid = (float)Screen.height / Screen.width;
      		Vars.screenWid = maxWid / curWid; 
 			Debug.Log(Vars.screenWid);
 			Singleton<AdMobManager>.Instance.Init();

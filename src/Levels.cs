@@ -64,9 +64,8 @@ public class Levels : Singleton<Levels>
     /// Network variant of LoadLocal. It applies the divide-by-10 rule and notifies only
     /// AcadeManager.
     /// </summary>
-    IEnumerator GetData(string filename)
+    IEnumerator GetData(string url)
     {
-        string url = filename;
         WWW web = new WWW(url);
         yield return web;
         if (null != web.error)

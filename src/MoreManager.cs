@@ -83,9 +83,8 @@ public class MoreManager : MonoBehaviour
 		{
 			int lastIndex=appname[i].Split('.').Length;
 
-			string sprName="NumberColoring";
 			// The sprite name is the last dot-separated part of the package ID.
-			sprName=appname[i].Split('.')[lastIndex-1];
+			string sprName=appname[i].Split('.')[lastIndex-1];
 			imgs[i].spriteName=sprName;
 			getimgs[i].enabled=false;
 		}
@@ -130,8 +129,7 @@ public class MoreManager : MonoBehaviour
 		int n=int.Parse(obj.name.Substring(4,obj.name.Length-4));
 		int lastIndex=appname[n-1].Split('.').Length;
 		
-		string sprName="NumberColoring";
-		sprName=appname[n-1].Split('.')[lastIndex-1];
+		string sprName=appname[n-1].Split('.')[lastIndex-1];
 
 		Debug.Log (sprName);
 

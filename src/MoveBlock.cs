@@ -65,7 +65,6 @@ public class MoveBlock : MonoBehaviour
     /// </summary>
     public void rotate()
     {
-        blockGrid = new int[rotGrid.GetLength(0), rotGrid.GetLength(1)];
         blockGrid = rotGrid;
         rotNum++;
         if (rotNum == 4) rotNum = 0;

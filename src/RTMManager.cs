@@ -103,9 +103,8 @@ public class RTMManager : MonoBehaviour
     }
     void SendData(string str)
     {
-        string dataString = str;
         UTF8Encoding utf8 = new UTF8Encoding();
-        byte[] package = utf8.GetBytes(dataString);
+        byte[] package = utf8.GetBytes(str);
         // Reliable delivery, sent to every participant in the room.
         SA.Common.Pattern.Singleton<GooglePlayRTM>.Instance.SendDataToAll(package, GP_RTM_PackageType.Reliable);
     }

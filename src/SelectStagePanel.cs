@@ -21,7 +21,7 @@ public class SelectStagePanel : MonoBehaviour
             // 1080x1920 gives 1.667/1.778 = 0.94. Anything narrower than 0.91, such as 1080x2160
             // at 0.83, is clamped to 1 and flagged for resize.
             float idealWidth = (800.0f / 480.0f);
-            float curWidth = (float)Screen.height / (float)Screen.width;
+            float curWidth = (float)Screen.height / Screen.width;
             Vars.screenWid = idealWidth / curWidth;
             if (Vars.screenWid < 0.91f)
             {

@@ -24,7 +24,7 @@ public class TitleManager : MonoBehaviour {
 		if(Vars.screenWid == 0)
 		{
 			float baseRatio = 1.6666666f;
-			float screenRatio = (float)Screen.height / (float)Screen.width;
+			float screenRatio = (float)Screen.height / Screen.width;
 			// Width scale relative to a 5:3 portrait base, e.g. 1920x1080 gives 1.6667/1.7778 =
 			// 0.94; a taller 2160x1080 gives 0.83.
 			Vars.screenWid = baseRatio / screenRatio;

@@ -89,9 +89,8 @@ public class missionManager : MonoBehaviour {
 	
 	void setPos()
 	{
-		float posX = (previewLevelImg.width + previewLevelTxt.width) / 2;
 		resultLevelTxt.text = setNum.ToString();
-		posX = (resultLevelImg.width + resultLevelTxt.width) / 2;
+		float posX = (resultLevelImg.width + resultLevelTxt.width) / 2;
 		resultLevelImg.transform.localPosition = new Vector3(-posX, 121, 0);
 		resultLevelTxt.transform.localPosition = new Vector3(resultLevelImg.transform.localPosition.x + resultLevelImg.width + 5, 139, 0);
 	}
