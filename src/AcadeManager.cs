@@ -408,9 +408,9 @@ public class AcadeManager : MonoBehaviour {
         
         for(int i = 0 ; i < clearImgArr.Length ; i ++)
         { 
-            // Clear-cover images are stacked 42 units apart going downward. The loops index them
-            // by row 0..h-1, so the array needs at least h entries.
-            clearImgArr[i].transform.localPosition = new Vector3(0,-(i*42),0);
+            // Clear-cover images are stacked GRID.size units apart going downward. The loops index
+            // them by row 0..h-1, so the array needs at least h entries.
+            clearImgArr[i].transform.localPosition = new Vector3(0,-(i*GRID.size),0);
             clearImgArr[i].enabled = false;
         }
         
@@ -681,7 +681,7 @@ public class AcadeManager : MonoBehaviour {
         
         while(b)
         {
-            int x = Random.Range(0,11);
+            int x = Random.Range(0,w);
             int y = 0;
             
             for(int i = (h-1) ; i > -1 ; i --)
@@ -769,7 +769,7 @@ public class AcadeManager : MonoBehaviour {
                 {
                     if(moveBlock.blockGrid[xx,yy] == 1)
                     {
-                        if(x+xx < 19 && grid[x+xx,y+yy] == 1)
+                        if(x+xx < h && grid[x+xx,y+yy] == 1)
                         {
                             gameOver();
                             return;
@@ -782,7 +782,7 @@ public class AcadeManager : MonoBehaviour {
     
     /// <summary>
     /// Tests the rotated shape (rotGrid, prepared by prepareRot) at the current cell. It rejects
-    /// shapes that extend past either wall, below row 0, at or above row 19, or onto filled cells.
+    /// shapes that extend past either wall, below row 0, at or above row h, or onto filled cells.
     /// </summary>
     bool enableRotate()
     {
@@ -809,7 +809,7 @@ public class AcadeManager : MonoBehaviour {
                         
                         if(x+xx > h || y+yy > w || x+xx < 0 || y+yy < 0) return false;
                         
-                        if(x+xx >= 19) return false;
+                        if(x+xx >= h) return false;
                         
                         if(grid[x+xx,y+yy] == 1) return false;
                     }

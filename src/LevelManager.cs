@@ -364,7 +364,7 @@ public class LevelManager : MonoBehaviour {
 		}
 		hideHold();
 		for(int i=0;i<clearImgArr.Length;i++){
-			clearImgArr[i].transform.localPosition = new Vector3(0,-i*42,0);
+			clearImgArr[i].transform.localPosition = new Vector3(0,-i*GRID.size,0);
 			clearImgArr[i].enabled = false;
 		}
 		
@@ -626,7 +626,7 @@ public class LevelManager : MonoBehaviour {
 		int c = 5;
 		
 		while(isCheck){
-			int x = UnityEngine.Random.Range(0, 11);
+			int x = UnityEngine.Random.Range(0, w);
 			int topY = 0;
 			
 			for(int y=h-1 ;y > -1 ;y--){
