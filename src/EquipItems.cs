@@ -17,7 +17,7 @@ public class EquipItems : MonoBehaviour
 			if (eq == null) eq = gameObject.AddComponent<InvEquipment>();
 
 			// Random.Range with ints excludes the maximum, so quality falls in 0 to 11.
-			int ql = 12;
+			int qualityLevels = 12;
 
 			for (int i = 0, imax = itemIDs.Length; i < imax; ++i)
 			{
@@ -27,7 +27,7 @@ public class EquipItems : MonoBehaviour
 				if (baseItem != null)
 				{
 					InvGameItem item = new InvGameItem(id, baseItem);
-					item.quality = (InvGameItem.Quality)Random.Range(0, ql);
+					item.quality = (InvGameItem.Quality)Random.Range(0, qualityLevels);
 					item.itemLevel = NGUITools.RandomRange(baseItem.minItemLevel, baseItem.maxItemLevel);
 					eq.Equip(item);
 				}

@@ -17,13 +17,13 @@ public class EquipRandomItem : MonoBehaviour
 		if (InvDatabase.list.Length == 0) return;
 		var items = InvDatabase.list[0].items;
 		if (items.Count == 0) return;
-		int qmax = 12;
+		int qualityLevels = 12;
 
 		int index = Random.Range(0, items.Count);
 		InvBaseItem baseItem = items[index];
 		// The game item's ID is the index within that first database.
 		InvGameItem gameItem = new InvGameItem(index, baseItem);
-		gameItem.quality = (InvGameItem.Quality)Random.Range(0, qmax);
+		gameItem.quality = (InvGameItem.Quality)Random.Range(0, qualityLevels);
 		gameItem.itemLevel = NGUITools.RandomRange(baseItem.minItemLevel, baseItem.maxItemLevel);
 		equipment.Equip(gameItem);
 	}

@@ -623,7 +623,7 @@ public class LevelManager : MonoBehaviour {
 	void makeBlock()
 	{
 		bool isCheck = true;
-		int c = 5;
+		int repeatCount = 5;
 		
 		while(isCheck){
 			int x = UnityEngine.Random.Range(0, w);
@@ -672,8 +672,8 @@ public class LevelManager : MonoBehaviour {
 				
 			}
 			
-			c--;
-			if(c < 0){
+			repeatCount--;
+			if(repeatCount < 0){
 				isCheck = false;
 			}
 		}

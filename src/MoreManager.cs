@@ -103,16 +103,16 @@ public class MoreManager : MonoBehaviour
 
 	private void receiveList()
 	{
-		string aaa="com.lormelin.tetris,com.lormelin.blockpuzzle_1,com.lormelin.block_pop,com.lormelin.blockpuzzle4,com.lormelin.brick2,lormelin.banpick.stitch,com.lormelin.maze,com.lormelin.monster2048,";
+		string installedApps="com.lormelin.tetris,com.lormelin.blockpuzzle_1,com.lormelin.block_pop,com.lormelin.blockpuzzle4,com.lormelin.brick2,lormelin.banpick.stitch,com.lormelin.maze,com.lormelin.monster2048,";
 		
-		getGames(aaa);
+		getGames(installedApps);
 	}
-	public void getGames(string aaa)
+	public void getGames(string installedApps)
 	{
-		Debug.Log(aaa);
+		Debug.Log(installedApps);
 		for(int i=0;i<imgs.Length;i++)
 		{
-			if((","+aaa+",").Contains(","+appname[i]+","))
+			if((","+installedApps+",").Contains(","+appname[i]+","))
 			{
 				imgs[i].GetComponent<UIButtonMessage>().enabled=false;
 				imgs[i].GetComponent<UIButtonScale>().enabled=false;

@@ -44,12 +44,12 @@ public class Panel_Rank : MonoBehaviour
             listPref.transform.localPosition = new Vector3(0, 328 - 115 * num, 0);
             listPref.name = "Rank_" + (num + 1);
 
-            long name = (int)scores[i].LongScore;
+            long score = (int)scores[i].LongScore;
             // The score packs two numbers: every digit but the last three, and the last three. For
-            // example, 12345 gives a = 12 and b = 345. Scores need at least four digits for both
-            // parts to parse.
-            int a = int.Parse(name.ToString().Substring(0, name.ToString().Length - 3));
-            int b = int.Parse(name.ToString().Substring(name.ToString().Length - 3, 3));
+            // example, 12345 gives points = 12 and level = 345. Scores need at least four digits
+            // for both parts to parse.
+            int points = int.Parse(score.ToString().Substring(0, score.ToString().Length - 3));
+            int level = int.Parse(score.ToString().Substring(score.ToString().Length - 3, 3));
             
             GooglePlayerTemplate player = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetPlayerById(scores[i].PlayerId);
             string url = "null";
@@ -59,7 +59,7 @@ public class Panel_Rank : MonoBehaviour
                 playerName = player.name;
                 if (player.hasIconImage) url = player.iconImageUrl;
             }
-            listPref.GetComponent<rankList>().setRank(i + 1, a, playerName, b, url);
+            listPref.GetComponent<rankList>().setRank(i + 1, points, playerName, level, url);
             // Highlights the signed-in player's own row.
             if (player != null && player.playerId == SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player.playerId) listPref.GetComponent<UISprite>().color = Color.red;
 
